@@ -43,7 +43,7 @@ namespace Windows.Foundation {
                     status = finished;
                     handler = completed;
                 }
-                // A handler set before this point is called here; one set later is called by the setter.
+                // A handler set after the lock above is called by the setter instead.
                 if (handler != null) {
                     handler(this, finished);
                 }
@@ -81,7 +81,7 @@ namespace Windows.Storage {
         public static IAsyncOperation<StorageFile> GetFileFromPathAsync(string path) {
             return new AsyncOperation<StorageFile>(delegate () {
                 if (!File.Exists(path)) {
-                    throw new FileNotFoundException("The file was not found.", path);
+                    throw new FileNotFoundException("No such file.", path);
                 }
                 StorageFile file = new StorageFile();
                 file.Path = path;

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Builds the program, then runs it on drafts written to a temporary folder and checks each outcome.
+# Builds the program, then checks each outcome on drafts in a temporary folder.
 cd "$(dirname "$0")/.." || exit 1
 dotnet build -v q --nologo > /dev/null || { echo "build failed"; exit 1; }
 program="$PWD/bin/Debug/net10.0/OutlookDraftOpen"
@@ -8,7 +8,7 @@ tmp=$(mktemp -d)
 trap 'rm -rf "$tmp"' EXIT
 passed=0 failed=0
 
-# expect CODE TEXT PATH ARGS...: runs the program with PATH and ARGS, and wants CODE and TEXT in its output.
+# expect CODE TEXT PATH ARGS...: runs the program and wants CODE and TEXT in its output.
 expect() {
     local code=$1 text=$2 path=$3
     shift 3
